@@ -26,34 +26,34 @@ namespace ELVAZO.NetworkClient.GalsaVan
                 var elvazoPlusSection = ElvazoPlusLayoutReader.Reader(elvazoPlusLayout);
 
                 var ext = Path.GetExtension(sourceFile);
+                // Each section is logged through its own ToString, e.g. "Kopf_K, 3 Felder".
+                var sections = string.Join("; ", elvazoPlusSection);
                 // The extension is compared case-insensitively; a file with no extension falls
                 // through to the default case.
                 switch (ext?.ToUpperInvariant())
                 {
                     case ".CSV":
                         arbeitsGebiete.AddRange(CsvFile.CsvReader(sourceFile, elvazoPlusSection, targetDir));
-                        // The section list is logged through its ToString, which shows the list
-                        // type rather than its contents.
-                        logger.DebugFormat("Import CSV: " + sourceFile + "Section: " + elvazoPlusSection + "DIR: " +
+                        logger.DebugFormat("Import CSV: " + sourceFile + "Section: " + sections + "DIR: " +
                                            targetDir);
                         break;
                     case ".XLSX":
                         arbeitsGebiete.AddRange(XlsFile.XlsReader(sourceFile, elvazoPlusSection, targetDir));
-                        logger.DebugFormat("Import XLSX: " + sourceFile + "Section: " + elvazoPlusSection + "DIR: " +
+                        logger.DebugFormat("Import XLSX: " + sourceFile + "Section: " + sections + "DIR: " +
                                            targetDir);
                         break;
                     case ".ACCDB":
                         arbeitsGebiete.AddRange(AccdbFile.AccdbReader(sourceFile, elvazoPlusSection, targetDir));
-                        logger.DebugFormat("Import ACCDB: " + sourceFile + "Section: " + elvazoPlusSection + "DIR: " +
+                        logger.DebugFormat("Import ACCDB: " + sourceFile + "Section: " + sections + "DIR: " +
                                            targetDir);
                         break;
                     case ".XML":
                         arbeitsGebiete.AddRange(XmlFile.XmlReader(sourceFile, elvazoPlusSection, targetDir));
-                        logger.DebugFormat("Import XML: " + sourceFile + "Section: " + elvazoPlusSection + "DIR: " +
+                        logger.DebugFormat("Import XML: " + sourceFile + "Section: " + sections + "DIR: " +
                                            targetDir);
                         break;
                     default:
-                        logger.DebugFormat("File Type nicht gefunden: " + sourceFile + "Section: " + elvazoPlusSection +
+                        logger.DebugFormat("File Type nicht gefunden: " + sourceFile + "Section: " + sections +
                                            "DIR: " + targetDir);
                         throw new NotImplementedException("File Type nicht gefunden: " + ext);
                 }

@@ -51,8 +51,8 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                         {
                             actCounter++;
                             // Double quotes switch separator handling on and off, so a semicolon
-                            // inside quotes stays part of the field. The quote marks themselves
-                            // are kept in the value.
+                            // inside quotes stays part of the field. The enclosing quote marks
+                            // are taken off as the field is added.
                             if (c == '"')
                             {
                                 notSeparate = !notSeparate;
@@ -64,7 +64,7 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                                     // actCounter includes the separator, so subtracting 1 leaves
                                     // it out. For "ab;cd", "ab" is taken and the next field starts
                                     // at index 3.
-                                    work.Add(line.Substring(charCounter, actCounter - 1));
+                                    work.Add(Unquote(line.Substring(charCounter, actCounter - 1)));
                                     charCounter += actCounter;
                                     actCounter = 0;
                                 }
@@ -73,81 +73,13 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
 
                         // Adds the last field after the final separator. An empty line is skipped
                         // completely and produces no field.
-                        work.Add(line.Substring(charCounter, actCounter));
+                        work.Add(Unquote(line.Substring(charCounter, actCounter)));
 
                         linesCounter++;
 
-                        // noch keine Sections gefunden
-                        if (sectionInfos.Count == 0)
+                        if (!ProcessLine(work, elvazoPlusSection, sectionInfos, writer, targetDir, sectionList))
                         {
-                            // kann bei Csv-Datei ReSpec als erste Element des Arbeitsgebiets immer entnommen werden
-                            string arbeitsgebiet = work[0].Trim();
-
-                            sectionInfos = SectionHelper.InitSection(elvazoPlusSection, sectionInfos, arbeitsgebiet);
-
-                            if (sectionInfos.Count == 0)
-                            {
-                                logger.DebugFormat("Ungültiges Arbeitsgebiet '{0}'", arbeitsgebiet);
-                                break;
-                            }
-
-                            // erst an dieser Stelle Datei schreiben
-
-                            writer.InitStreamWriter(targetDir, arbeitsgebiet);
-
-                            FileName = arbeitsgebiet;
-
-                            sectionList.Add(arbeitsgebiet);
-                        }
-
-                        // erstmaliges ermitteln der Headerinformationen
-                        else if (sectionInfos.Any(x => x.Value == null))
-                        {
-                            SectionHelper.AddHeader(work, sectionInfos);
-                        }
-                        else
-                        {
-                            // Vergleich und Zuordnung Header <-> ElvazoPlus
-                            ElvazoPlusLayoutSection currentElvazoPlusSection = null;
-                            SectionInfos currentHeader = null;
-                            string[] currentWorkLine = null;
-
-                            currentElvazoPlusSection = SectionHelper.FieldMatching(work, elvazoPlusSection, sectionInfos, out currentHeader, out currentWorkLine);
-
-                            var plusline = new StringBuilder();
-
-                            int beginn = 1;
-
-                            if (currentElvazoPlusSection.RecordType != 0)
-                            {
-                                plusline.Append(currentElvazoPlusSection.RecordType);
-                                beginn = 2;
-                            }
-
-                            for (int i = 0; i < currentElvazoPlusSection.Fields.Count; i++)
-                            {
-                                ElvazoPlusLayoutField dpf = currentElvazoPlusSection.Fields[i];
-
-
-                                var headerPos = currentHeader.HeaderInfos.FirstOrDefault(x => x.Name == dpf.Name);
-
-                                // exalng is skipped here as it is in the XML reader.
-                                if (dpf.Name != "exalng")
-                                {
-                                    if (headerPos != null)
-                                    {
-                                        if (currentWorkLine != null)
-                                        {
-                                            plusline.Append(SectionHelper.ElvazoPlusline(currentWorkLine[headerPos.Pos], beginn, dpf.Position, dpf.Length));
-                                            beginn = dpf.Length + 1;
-                                        }
-                                    }
-                                }
-                            }
-
-                            // Schreiben in Datei
-
-                            writer.WriteLines(plusline.ToString());
+                            break;
                         }
                     }
                 }
@@ -170,6 +102,97 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
 
             string[] sectionArray = sectionList.ToArray();
             return sectionArray;
+        }
+
+        /// <summary>
+        /// Verarbeitet eine Zeile: die erste gibt das Arbeitsgebiet, die nächste(n) den Kopfsatz,
+        /// jede weitere einen Satz. Gibt false zurück, wenn das Arbeitsgebiet ungültig ist. XlsFile
+        /// liest seine Zeilen nach denselben Regeln.
+        /// </summary>
+        internal static bool ProcessLine(List<string> work, List<ElvazoPlusLayoutSection> elvazoPlusSection, Dictionary<ElvazoPlusLayoutSection, SectionInfos> sectionInfos, ElvazoPlusWriter writer, string targetDir, List<string> sectionList)
+        {
+            // noch keine Sections gefunden
+            if (sectionInfos.Count == 0)
+            {
+                // kann bei Csv-Datei ReSpec als erste Element des Arbeitsgebiets immer entnommen werden
+                string arbeitsgebiet = work[0].Trim();
+
+                sectionInfos = SectionHelper.InitSection(elvazoPlusSection, sectionInfos, arbeitsgebiet);
+
+                if (sectionInfos.Count == 0)
+                {
+                    logger.DebugFormat("Ungültiges Arbeitsgebiet '{0}'", arbeitsgebiet);
+                    return false;
+                }
+
+                // erst an dieser Stelle Datei schreiben
+
+                writer.InitStreamWriter(targetDir, arbeitsgebiet);
+
+                FileName = arbeitsgebiet;
+
+                sectionList.Add(arbeitsgebiet);
+            }
+
+            // erstmaliges ermitteln der Headerinformationen
+            else if (sectionInfos.Any(x => x.Value == null))
+            {
+                SectionHelper.AddHeader(work, sectionInfos);
+            }
+            else
+            {
+                // Vergleich und Zuordnung Header <-> ElvazoPlus
+                ElvazoPlusLayoutSection currentElvazoPlusSection = null;
+                SectionInfos currentHeader = null;
+                string[] currentWorkLine = null;
+
+                currentElvazoPlusSection = SectionHelper.FieldMatching(work, elvazoPlusSection, sectionInfos, out currentHeader, out currentWorkLine);
+
+                var plusline = new StringBuilder();
+
+                int beginn = 1;
+
+                if (currentElvazoPlusSection.RecordType != 0)
+                {
+                    plusline.Append(currentElvazoPlusSection.RecordType);
+                    beginn = 2;
+                }
+
+                for (int i = 0; i < currentElvazoPlusSection.Fields.Count; i++)
+                {
+                    ElvazoPlusLayoutField dpf = currentElvazoPlusSection.Fields[i];
+
+
+                    var headerPos = currentHeader.HeaderInfos.FirstOrDefault(x => x.Name == dpf.Name);
+
+                    // exalng is skipped here as it is in the XML reader.
+                    if (dpf.Name != "exalng")
+                    {
+                        if (headerPos != null)
+                        {
+                            if (currentWorkLine != null)
+                            {
+                                plusline.Append(SectionHelper.ElvazoPlusline(currentWorkLine[headerPos.Pos], beginn, dpf.Position, dpf.Length));
+                                beginn = dpf.Length + 1;
+                            }
+                        }
+                    }
+                }
+
+                // Schreiben in Datei
+
+                writer.WriteLines(plusline.ToString());
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Entfernt die umschliessenden Anführungszeichen eines Feldes; sie gehören zur CSV-Syntax,
+        /// nicht zum Wert.
+        /// </summary>
+        private static string Unquote(string field)
+        {
+            return field.Length > 1 && field[0] == '"' && field[field.Length - 1] == '"' ? field.Substring(1, field.Length - 2) : field;
         }
     }
 }
