@@ -1,0 +1,9 @@
+namespace ELVAZO.NetworkClient.Model
+{
+    /// <summary>
+    /// Die Darstellungskonfiguration des Clients.
+    /// </summary>
+    public class ConfigPresentation
+    {
+    }
+}

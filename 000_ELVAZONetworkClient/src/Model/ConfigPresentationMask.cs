@@ -1,0 +1,9 @@
+namespace ELVAZO.NetworkClient.Model
+{
+    /// <summary>
+    /// Die Darstellungskonfiguration einer Maske.
+    /// </summary>
+    public class ConfigPresentationMask
+    {
+    }
+}
