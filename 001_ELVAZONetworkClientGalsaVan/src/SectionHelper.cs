@@ -60,7 +60,9 @@ namespace ELVAZO.NetworkClient.GalsaVan
 
             if (dplayout != null)
             {
-                var header = ParseSectionInfo(list.ToArray(), false);
+                // With several sections the first cell is the record type, whatever its letter; it
+                // is dropped here as FieldMatching drops it from the data.
+                var header = ParseSectionInfo(list.ToArray(), sectionList.Count > 1);
                 sectionList[dplayout] = header;
                 return dplayout;
             }

@@ -20,7 +20,8 @@ namespace ELVAZO.NetworkClient.Tests
         {
             "* Kunden und Aufträge", "", "[KUNDEN]", Field("KUNDNR", 1, 6), Field("NAME", 7, 26), Field("ORT", 27, 40),
             "[AUFTRAG]", "Dfilerec_K", Field("AUFNR", 2, 7), Field("KUNDNR", 8, 13),
-            "Dfilerec_P", Field("ARTNR", 2, 9), Field("MENGE", 10, 14)
+            "Dfilerec_P", Field("ARTNR", 2, 9), Field("MENGE", 10, 14),
+            "[LIEFERUNG]", "Dfilerec_L", Field("LIEFNR", 2, 7), "Dfilerec_A", Field("ARTNR", 2, 9)
         };
 
         private readonly string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
@@ -60,6 +61,10 @@ namespace ELVAZO.NetworkClient.Tests
 
             Assert.Equal(new[] { "AUFTRAG" }, Convert("auftrag.csv", "AUFTRAG\r\nK;AUFNR;KUNDNR\r\nP;ARTNR;MENGE\r\n\r\nK;5001;100001\r\nP;A-17;5\r\nP;B-2;12\r\n"));
             Assert.Equal(Auftrag, Output("AUFTRAG"));
+
+            // Record types other than K and P: the header row's type cell is dropped as the data's is.
+            Assert.Equal(new[] { "LIEFERUNG" }, Convert("lieferung.csv", "LIEFERUNG\r\nL;LIEFNR\r\nA;ARTNR\r\nL;7001\r\nA;A-17\r\n"));
+            Assert.Equal(new[] { "LIEFERUNG", "L7001  ", "AA-17    " }, Output("LIEFERUNG"));
         }
 
         [Fact]
@@ -71,6 +76,10 @@ namespace ELVAZO.NetworkClient.Tests
             Assert.Equal(new[] { "AUFTRAG" }, Convert("auftrag.xml", "<GalsaVan><AUFTRAG><AUFNR>5001</AUFNR><KUNDNR>100001</KUNDNR>" +
                 "<P><ARTNR>A-17</ARTNR><MENGE>5</MENGE></P><P><ARTNR>B-2</ARTNR><MENGE>12</MENGE></P></AUFTRAG></GalsaVan>"));
             Assert.Equal(Auftrag, Output("AUFTRAG"));
+
+            // A record with sub-records only still writes its K line ahead of them.
+            Convert("position.xml", "<GalsaVan><AUFTRAG><P><ARTNR>A-17</ARTNR><MENGE>5</MENGE></P></AUFTRAG></GalsaVan>");
+            Assert.Equal(new[] { "AUFTRAG", "K", "PA-17    5    " }, Output("AUFTRAG"));
         }
 
         [Fact]
@@ -110,8 +119,10 @@ namespace ELVAZO.NetworkClient.Tests
         [Fact]
         public void AccdbJob_WritesTableNamedAfterSection()
         {
+            // ARTIKEL names no section and is skipped.
             Accdb("kunden.accdb", "CREATE TABLE KUNDEN (KUNDNR INTEGER, NAME TEXT, ORT TEXT)",
-                "INSERT INTO KUNDEN VALUES (100001, 'Muster; Söhne AG', 'Zürich')");
+                "INSERT INTO KUNDEN VALUES (100001, 'Muster; Söhne AG', 'Zürich')",
+                "CREATE TABLE ARTIKEL (ARTNR TEXT)", "INSERT INTO ARTIKEL VALUES ('A-17')");
 
             Assert.Equal(new[] { "KUNDEN" }, Convert("kunden.accdb"));
             Assert.Equal(Kunden, Output("KUNDEN"));
@@ -134,7 +145,7 @@ namespace ELVAZO.NetworkClient.Tests
         {
             var sections = ElvazoPlusLayoutReader.Reader(Layout);
 
-            Assert.Equal(new[] { "KUNDEN, 3 Felder", "AUFTRAG_K, 2 Felder", "AUFTRAG_P, 2 Felder" }, sections.Select(x => x.ToString()));
+            Assert.Equal(new[] { "KUNDEN, 3 Felder", "AUFTRAG_K, 2 Felder", "AUFTRAG_P, 2 Felder", "LIEFERUNG_L, 1 Felder", "LIEFERUNG_A, 1 Felder" }, sections.Select(x => x.ToString()));
             Assert.Equal("NAME, Position 7, Länge 26", sections[0].Fields[1].ToString());
         }
 

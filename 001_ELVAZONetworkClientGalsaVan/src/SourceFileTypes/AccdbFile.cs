@@ -83,8 +83,9 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                                 if (secList.Count == 0)
                                 {
                                     // The table name must equal a layout section name; if none
-                                    // matches, secList stays empty.
+                                    // matches, secList stays empty and the table is skipped.
                                     secList = SectionHelper.InitSection(elvazoPlusSection, secList, _tableName);
+                                    if (secList.Count == 0) break;
                                 }
                                 if (secList.Any(x => x.Value == null))
                                 {
@@ -158,9 +159,9 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
             }
             catch (Exception ex)
             {
-                logger.DebugFormat("Error von AccdbReader: Datei: " + sourceFile, ex.Message);
-                // The new exception keeps only the message; the original stack trace is lost and
-                // the connection is left open.
+                logger.DebugFormat("Error von AccdbReader: Datei: {0} {1}", sourceFile, ex.Message);
+                conn.Close();
+                // The new exception keeps only the message; the original stack trace is lost.
                 throw new Exception(ex.Message);
             }
             conn.Close();

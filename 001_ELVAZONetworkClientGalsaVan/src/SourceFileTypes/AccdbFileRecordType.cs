@@ -230,6 +230,7 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
             catch (Exception E)
             {
                 logger.DebugFormat("Error von AccdbReader Recordtype K und P: {0}", E.Message);
+                _elvazoPlusWriter.Dispose();
                 // Only the message is kept. The stack trace and exception type of the original
                 // error are lost to the caller.
                 throw new Exception(E.Message);

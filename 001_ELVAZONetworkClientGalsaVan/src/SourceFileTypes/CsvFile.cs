@@ -96,8 +96,10 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
             }
             finally
             {
-                // Closes the reader even when reading fails or the work area is invalid.
+                // Closes the reader and the target file even when reading fails or the work area
+                // is invalid.
                 file.Close();
+                writer.Dispose();
             }
 
             string[] sectionArray = sectionList.ToArray();

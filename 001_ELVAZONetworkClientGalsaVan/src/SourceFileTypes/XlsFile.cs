@@ -61,6 +61,10 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                 logger.DebugFormat("Error von XlsReader: Datei: {0} {1}", sourceFile, E.Message);
                 throw new Exception(E.Message);
             }
+            finally
+            {
+                writer.Dispose();
+            }
 
             string[] sectionArray = sectionList.ToArray();
             return sectionArray;

@@ -115,6 +115,13 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                         fields.Add(f.Key, f.Value);
                     }
 
+                    // A record whose children are all sub-records is still the K record (the one
+                    // section with a single record type), so its line keeps them behind it.
+                    if (section == null)
+                    {
+                        section = sections.Count > 1 ? sections.FirstOrDefault(x => x.RecordType == 'K') : sections.FirstOrDefault();
+                    }
+
                     // The main record goes at the front so that its line is written before the
                     // lines of its sub-records.
                     sectionFields.Insert(0, new KeyValuePair<ElvazoPlusLayoutSection, Dictionary<string, string>>(section, fields));
@@ -172,6 +179,10 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
             {
                 logger.DebugFormat("Error von XmlReader: Datei: {0} {1}", sourceFile, E.Message);
                 throw new Exception(E.Message);
+            }
+            finally
+            {
+                writer.Dispose();
             }
 
             string[] sectionArray = sectionList.ToArray();
