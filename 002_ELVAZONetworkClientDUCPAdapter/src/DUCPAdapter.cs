@@ -253,6 +253,7 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                 {
                     // Any failure while connecting or setting up the streams is reported as a
                     // login failure. The original exception is kept as the inner exception.
+                    tcpSocket?.Close();
                     throw new LoginFailedException("Fehler beim Verbindungsaufbau", e);
                 }
 
@@ -266,10 +267,12 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                 firstByte = true;
 
                 // The login reply is read character by character until CR. The CR itself is never
-                // added to data.
+                // added to data. -1 means the server closed the stream before the CR.
                 do
                 {
                     myByte = mainReader.Read();
+                    if (myByte == -1)
+                        throw new System.IO.IOException("-1 wurde empfangen.");
                     if (firstByte)
                     {
                         logger.Key("TIME RECEIVING_LOGIN");
@@ -305,7 +308,9 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                 // exception leaves the try block.
                 while (!(sessionData.Terminating))
                 {
-                    int rcv = mainReader.Read();
+                    // In binary mode the bytes come straight from the network stream: the text
+                    // reader would buffer the payload that follows the length line.
+                    int rcv = answerMode == AnswerMode.Binary ? mainStream.ReadByte() : mainReader.Read();
 
                     // -1 means the server closed the stream. It is turned into an IOException so
                     // the user sees the "connection lost" message below.

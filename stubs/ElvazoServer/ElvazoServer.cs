@@ -3,10 +3,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 
 namespace ELVAZO.NetworkClient.Stubs
 {
@@ -34,8 +34,8 @@ namespace ELVAZO.NetworkClient.Stubs
         /// Takes one client, plays the script line by line, then closes the connection:
         /// "> text" sends text and CR ("\t" in text stands for TAB); "&lt;" reads one line and
         /// prints it as "&lt; line" (TAB shown as "\t"); "&lt;bin" reads a length line and that
-        /// many bytes and prints them; ">file PATH" sends the file's length line, waits half a
-        /// second, then sends its bytes. Other lines are comments.
+        /// many bytes and prints them; ">file PATH" sends the file's length line and its bytes in
+        /// one write. Other lines are comments.
         /// </summary>
         public static void Play(TcpListener listener, IEnumerable<string> script, TextWriter output)
         {
@@ -47,10 +47,8 @@ namespace ELVAZO.NetworkClient.Stubs
                     if (step.StartsWith(">file "))
                     {
                         byte[] bytes = File.ReadAllBytes(step.Substring(6));
-                        Send(stream, bytes.Length.ToString());
-                        // The client reads the length line through a buffering reader, which
-                        // must not take the bytes too.
-                        Thread.Sleep(500);
+                        // One write, so the bytes arrive with the length line as a server may send them.
+                        bytes = Encoding.Default.GetBytes(bytes.Length + "\r").Concat(bytes).ToArray();
                         stream.Write(bytes, 0, bytes.Length);
                     }
                     else if (step.StartsWith("> "))

@@ -278,6 +278,13 @@ namespace ELVAZO.NetworkClient.Tests
 
             Assert.Equal(new[] { "LoggedOn", "Die Verbindung zum Server wurde unterbrochen. Der Client wird beendet." }, events);
             Assert.Null(error);
+
+            // Closed before the login reply's CR.
+            events.Clear();
+            loginReply = "";
+            Run(false);
+            Assert.Equal(new[] { "Die Verbindung zum Server wurde unterbrochen. Der Client wird beendet." }, events);
+            Assert.Null(error);
         }
 
         [Fact]
