@@ -79,6 +79,8 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Progressbar
 					    // accepted.
 					    progressBar.Maximum = value;
 						progressMaximum = progressBar.Maximum;
+						// A Maximum below the Value moves the bar's Value down to it.
+						progressValue = progressBar.Value;
 					}
 				}
 			}
@@ -162,7 +164,14 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Progressbar
 			// gradient rectangle is not usable.
 			if ( Width != 0 && Height != 0 && gradientHeight != 0 )
 			{
-				titleFont = new Font( new FontFamily( Font.Name ), 13 );
+				// Frees what the previous resize made; until then titleFont is the shared default font.
+				if ( brushGradient != null )
+				{
+					titleFont.Dispose();
+					brushBackground.Dispose();
+					brushGradient.Dispose();
+				}
+				titleFont = new Font( Font.FontFamily, 13 );
 				titleIndent = TextRenderer.MeasureText( "W", titleFont ).Width;
 
 				gradientHeight = TextRenderer.MeasureText( "1", titleFont ).Height;
@@ -183,11 +192,13 @@ namespace ELVAZO.NetworkClient.WindowsFormsView.Progressbar
 		{
 			SelectColorStyle();
 			Invalidate();
+			base.OnResize( e );
 		}
 
 		protected override void OnPaint( PaintEventArgs e )
 		{
 			DrawControl( e.Graphics );
+			base.OnPaint( e );
 		}
 	}
 }

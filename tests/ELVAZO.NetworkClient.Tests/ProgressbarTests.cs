@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
 using ELVAZO.NetworkClient.WindowsFormsView.Progressbar;
 using Xunit;
@@ -46,6 +47,11 @@ namespace ELVAZO.NetworkClient.Tests
             control.Size = new Size(300, 150);
 
             Assert.True(control.GetPreferredControlHeight() > unsized);
+
+            // A further resize frees the title font that the last one made.
+            var titleFont = (Font)typeof(ucProgressbar).GetField("titleFont", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(control);
+            control.Size = new Size(400, 150);
+            Assert.Throws<ArgumentException>(() => titleFont.GetHeight());
         }
     }
 }
