@@ -40,8 +40,8 @@ namespace ELVAZO.NetworkClient.GalsaVan
         {
             // Each "[name]" line opens a section; a later "Dfilerec_" line in the same section
             // starts a sibling section with the same name, one per record type.
-            var dpfl = new List<ElvazoPlusLayoutSection>();
-            ElvazoPlusLayoutSection dplay = null;
+            var sections = new List<ElvazoPlusLayoutSection>();
+            ElvazoPlusLayoutSection section = null;
             foreach (var str in elvazoPlusLayout)
             {
                 // Empty lines and lines starting with '*' are comments in the layout and are
@@ -49,46 +49,46 @@ namespace ELVAZO.NetworkClient.GalsaVan
                 if (string.IsNullOrEmpty(str) || str[0] == '*') continue;
                 if (str.StartsWith("["))
                 {
-                    dplay = new ElvazoPlusLayoutSection();
+                    section = new ElvazoPlusLayoutSection();
                     // Length of the name between "[" and "]"; for "[ABC]" IndexOf is 4, so len is
                     // 3 and Substring(1, 3) gives "ABC". A line without "]" gives a negative
                     // length and Substring throws.
                     var len = str.IndexOf(']') - 1;
-                    dplay.Name = str.Substring(1, len);
-                    dpfl.Add(dplay);
+                    section.Name = str.Substring(1, len);
+                    sections.Add(section);
                     continue;
                 }
-                if (str.StartsWith("Dfilerec_") && dplay != null)
+                if (str.StartsWith("Dfilerec_") && section != null)
                 {
                     // A second record type under the same section name gets its own section
                     // object, so each record type keeps its own field list.
-                    if (dplay.RecordType != 0)
+                    if (section.RecordType != 0)
                     {
-                        dplay = new ElvazoPlusLayoutSection
+                        section = new ElvazoPlusLayoutSection
                         {
-                            Name = dplay.Name
+                            Name = section.Name
                         };
-                        dpfl.Add(dplay);
+                        sections.Add(section);
                     }
                     // The character right after "Dfilerec_" (index 9) is the record type; the line
                     // must be at least 10 characters long.
-                    dplay.RecordType = str[9];
+                    section.RecordType = str[9];
                     continue;
                 }
                 // Field lines start with "D " and are ignored until a section header has been
                 // seen.
-                if (!str.StartsWith("D ") || dplay == null) continue;
-                var dplf = new ElvazoPlusLayoutField();
-                dplf.Name = str.Substring(2, FieldLen).Trim();
+                if (!str.StartsWith("D ") || section == null) continue;
+                var field = new ElvazoPlusLayoutField();
+                field.Name = str.Substring(2, FieldLen).Trim();
                 // Position is read from the four characters ending at column 27, so from index 23
                 // to 26; a blank or non-numeric value makes Convert throw.
-                dplf.Position = Convert.ToInt32(str.Substring(PositionEnd - PositionMaxLen, PositionMaxLen).Trim());
+                field.Position = Convert.ToInt32(str.Substring(PositionEnd - PositionMaxLen, PositionMaxLen).Trim());
                 // Length is read from the four characters ending at column 34, so from index 30 to
                 // 33.
-                dplf.Length = Convert.ToInt32(str.Substring(LenEnd - PositionMaxLen, PositionMaxLen).Trim());
-                dplay.Fields.Add(dplf);
+                field.Length = Convert.ToInt32(str.Substring(LenEnd - PositionMaxLen, PositionMaxLen).Trim());
+                section.Fields.Add(field);
             }
-            return dpfl;
+            return sections;
         }
 
     }

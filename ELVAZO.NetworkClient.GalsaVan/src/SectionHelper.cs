@@ -46,25 +46,25 @@ namespace ELVAZO.NetworkClient.GalsaVan
         /// <returns></returns>
         public static ElvazoPlusLayoutSection AddHeader(List<string> list, Dictionary<ElvazoPlusLayoutSection, SectionInfos> sectionList)
         {
-            ElvazoPlusLayoutSection dplayout;
+            ElvazoPlusLayoutSection section;
             // With several record types the first character of the first cell picks the section;
             // an empty first cell or an unknown type yields null and no header is stored.
             if (sectionList.Count > 1)
             {
-                dplayout = list[0].Length > 0 ? sectionList.Keys.FirstOrDefault(x => x.RecordType == list[0][0]) : null;
+                section = list[0].Length > 0 ? sectionList.Keys.FirstOrDefault(x => x.RecordType == list[0][0]) : null;
             }
             else
             {
-                dplayout = sectionList.Keys.First();
+                section = sectionList.Keys.First();
             }
 
-            if (dplayout != null)
+            if (section != null)
             {
                 // With several sections the first cell is the record type, whatever its letter; it
                 // is dropped here as FieldMatching drops it from the data.
                 var header = ParseSectionInfo(list.ToArray(), sectionList.Count > 1);
-                sectionList[dplayout] = header;
-                return dplayout;
+                sectionList[section] = header;
+                return section;
             }
             return null;
         }
@@ -159,19 +159,19 @@ namespace ELVAZO.NetworkClient.GalsaVan
         public static string ElvazoPlusline(string work, int previousPosition, int position, int len)
         {
 
-            string diasplusline;
+            string plusline;
             // Builds one field: pads from the previous end up to the field start, then pads or
             // cuts the value to the field width. Example: previousPosition 1, position 5, len 8
             // gives 4 spaces and a 4-character value.
             if (previousPosition == position)
             {
-                diasplusline = work.PadExactRight(len - position + 1);
+                plusline = work.PadExactRight(len - position + 1);
             }
             else
             {
-                diasplusline = string.Empty.PadLeft(position - previousPosition, ' ') + work.PadExactRight(len - position + 1);
+                plusline = string.Empty.PadLeft(position - previousPosition, ' ') + work.PadExactRight(len - position + 1);
             }
-            return diasplusline;
+            return plusline;
         }
     }
 }

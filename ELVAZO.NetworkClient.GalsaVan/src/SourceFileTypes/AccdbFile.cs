@@ -89,21 +89,21 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                                 }
                                 if (secList.Any(x => x.Value == null))
                                 {
-                                    var dplayout = SectionHelper.AddHeader(list, secList);
-                                    if (dplayout != null)
+                                    var section = SectionHelper.AddHeader(list, secList);
+                                    if (section != null)
                                     {
                                         // AddHeader can only return a section when secList holds
                                         // keys, so this branch cannot break the loop in practice.
                                         if (secList.Count == 0)
                                         {
-                                            logger.DebugFormat("Ungültiges Arbeitsgebiet '{0}'", dplayout.Name);
+                                            logger.DebugFormat("Ungültiges Arbeitsgebiet '{0}'", section.Name);
                                             break;
                                         }
 
                                         // The output file is named after the section, so tables
                                         // mapped to the same section overwrite each other's file.
-                                        writer.InitStreamWriter(targetDir, dplayout.Name);
-                                        areaNames.Add(dplayout.Name);
+                                        writer.InitStreamWriter(targetDir, section.Name);
+                                        areaNames.Add(section.Name);
                                     }
                                 }
                                 else
@@ -111,40 +111,40 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                                     SectionInfos currentHeader;
                                     string[] work;
 
-                                    var dplayout = SectionHelper.FieldMatching(list, elvazoPlusSection, secList, out currentHeader,
+                                    var currentElvazoPlusSection = SectionHelper.FieldMatching(list, elvazoPlusSection, secList, out currentHeader,
                                         out work);
 
-                                    var stb = new StringBuilder();
+                                    var plusline = new StringBuilder();
 
                                     var previousPosition = 1;
 
                                     // A record type takes column 1, so fields then start after it.
-                                    if (dplayout.RecordType != 0)
+                                    if (currentElvazoPlusSection.RecordType != 0)
                                     {
-                                        stb.Append(dplayout.RecordType);
+                                        plusline.Append(currentElvazoPlusSection.RecordType);
                                         previousPosition = 2;
                                     }
 
-                                    for (var f = 0; f < dplayout.Fields.Count; f++)
+                                    for (var f = 0; f < currentElvazoPlusSection.Fields.Count; f++)
                                     {
-                                        var dpf = dplayout.Fields[f];
+                                        var elvazoPlusLayoutField = currentElvazoPlusSection.Fields[f];
                                         {
                                             var currentField =
-                                                currentHeader.HeaderInfos.FirstOrDefault(x => x.Name == dpf.Name);
+                                                currentHeader.HeaderInfos.FirstOrDefault(x => x.Name == elvazoPlusLayoutField.Name);
                                             // The field "exalng" is never written.
-                                            if (dpf.Name == "exalng") continue;
+                                            if (elvazoPlusLayoutField.Name == "exalng") continue;
                                             if (currentField == null) continue;
                                             if (work == null) continue;
 
-                                            stb.Append(SectionHelper.ElvazoPlusline(work[currentField.Pos], previousPosition,
-                                                dpf.Position, dpf.Length));
+                                            plusline.Append(SectionHelper.ElvazoPlusline(work[currentField.Pos], previousPosition,
+                                                elvazoPlusLayoutField.Position, elvazoPlusLayoutField.Length));
 
                                             // The next field's padding is measured from this
                                             // field's length, not from its end position.
-                                            previousPosition = dpf.Length + 1;
+                                            previousPosition = elvazoPlusLayoutField.Length + 1;
                                         }
                                     }
-                                    writer.WriteLines(stb.ToString());
+                                    writer.WriteLines(plusline.ToString());
                                 }
                             }
                         }

@@ -33,14 +33,12 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
 
             try
             {
-                System.Data.DataTable datasetTables;
+                DataTable schemaTables = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);
 
-                datasetTables = connection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, null);
-
-                if (datasetTables != null)
+                if (schemaTables != null)
                 {
-                    int z = 0;
-                    foreach (DataRow row in datasetTables.Rows)
+                    int tableCount = 0;
+                    foreach (DataRow row in schemaTables.Rows)
                     {
                         // System tables have names containing MSys and are skipped.
                         if (!row["TABLE_NAME"].ToString().Contains("MSys"))
@@ -67,7 +65,7 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                                 // is the one left here; the work area and the later WHERE ID_K
                                 // query both read this value.
                                 _tableName = row["TABLE_NAME"].ToString();
-                                z++;
+                                tableCount++;
                             }
                             else if (row["TABLE_NAME"].ToString().EndsWith("P"))
                             {
@@ -82,15 +80,15 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                                 _rowsCountP = _dataTableCollectionP[0].Rows.Count;
                                 _columnsCountP = _dataTableCollectionP[0].Columns.Count;
                                 _tableName = row["TABLE_NAME"].ToString();
-                                z++;
+                                tableCount++;
                             }
                         }
                     }
 
-                    // z counts the K and P tables found. Pass 0 builds the header from the K
-                    // columns and pass 1 from the P columns, so a file with only one of them
+                    // tableCount counts the K and P tables found. Pass 0 builds the header from
+                    // the K columns and pass 1 from the P columns, so a file with only one of them
                     // leaves the other pass unbuilt.
-                    for (int k = 0; k < z; k++)
+                    for (int k = 0; k < tableCount; k++)
                     {
                         List<string> header = new List<string>();
 
@@ -172,7 +170,7 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
 
                             // The key is read by column name, but column 0 is then skipped because
                             // the "K" marker takes its place.
-                            object itId = _dataTableCollectionK[0].Rows[i]["ID"];
+                            object id = _dataTableCollectionK[0].Rows[i]["ID"];
 
                             work.Add("K");
 
@@ -191,7 +189,7 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                             // The ID is passed as a positional OLE DB parameter, so the "@ID_K"
                             // name is only a label; the matching is done by order.
                             selectSql.CommandText = "SELECT * FROM [" + _tableName + "] WHERE ID_K = ?";
-                            selectSql.Parameters.AddWithValue("@ID_K", itId);
+                            selectSql.Parameters.AddWithValue("@ID_K", id);
 
                             OleDbDataAdapter adapterP = new OleDbDataAdapter(selectSql);
 
@@ -260,11 +258,11 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
 
                 for (int i = 0; i < currentElvazoPlusSection.Fields.Count; i++)
                 {
-                    ElvazoPlusLayoutField dpf = currentElvazoPlusSection.Fields[i];
+                    ElvazoPlusLayoutField elvazoPlusLayoutField = currentElvazoPlusSection.Fields[i];
 
                     // Layout fields that have no column of the same name in the header are left
                     // out of the line.
-                    var headerPos = currentHeader.HeaderInfos.FirstOrDefault(x => x.Name == dpf.Name);
+                    var headerPos = currentHeader.HeaderInfos.FirstOrDefault(x => x.Name == elvazoPlusLayoutField.Name);
 
                     if (headerPos != null)
                     {
@@ -273,10 +271,10 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                         {
 
                             plusline.Append(SectionHelper.ElvazoPlusline(work[headerPos.Pos], beginn,
-                                                                       dpf.Position, dpf.Length));
+                                                                       elvazoPlusLayoutField.Position, elvazoPlusLayoutField.Length));
                             // The next start becomes the length of this field plus one, not a
                             // running total of the widths.
-                            beginn = dpf.Length + 1;
+                            beginn = elvazoPlusLayoutField.Length + 1;
                         }
                     }
                 }

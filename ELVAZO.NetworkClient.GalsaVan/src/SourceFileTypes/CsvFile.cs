@@ -162,20 +162,20 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
 
                 for (int i = 0; i < currentElvazoPlusSection.Fields.Count; i++)
                 {
-                    ElvazoPlusLayoutField dpf = currentElvazoPlusSection.Fields[i];
+                    ElvazoPlusLayoutField elvazoPlusLayoutField = currentElvazoPlusSection.Fields[i];
 
 
-                    var headerPos = currentHeader.HeaderInfos.FirstOrDefault(x => x.Name == dpf.Name);
+                    var headerPos = currentHeader.HeaderInfos.FirstOrDefault(x => x.Name == elvazoPlusLayoutField.Name);
 
                     // exalng is skipped here as it is in the XML reader.
-                    if (dpf.Name != "exalng")
+                    if (elvazoPlusLayoutField.Name != "exalng")
                     {
                         if (headerPos != null)
                         {
                             if (currentWorkLine != null)
                             {
-                                plusline.Append(SectionHelper.ElvazoPlusline(currentWorkLine[headerPos.Pos], beginn, dpf.Position, dpf.Length));
-                                beginn = dpf.Length + 1;
+                                plusline.Append(SectionHelper.ElvazoPlusline(currentWorkLine[headerPos.Pos], beginn, elvazoPlusLayoutField.Position, elvazoPlusLayoutField.Length));
+                                beginn = elvazoPlusLayoutField.Length + 1;
                             }
                         }
                     }

@@ -32,8 +32,8 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
             {
                 document = new XPathDocument(sourceReader);
             }
-            XPathNavigator editor = document.CreateNavigator();
-            XPathNodeIterator iterator = editor.Select("/GalsaVan/*");
+            XPathNavigator navigator = document.CreateNavigator();
+            XPathNodeIterator iterator = navigator.Select("/GalsaVan/*");
 
             ElvazoPlusWriter writer = new ElvazoPlusWriter();     
             try
@@ -87,13 +87,13 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                         {
                             if (currentField.Length == 1)
                             {
-                                ElvazoPlusLayoutSection v = sections.FirstOrDefault(x => x.RecordType == currentField[0]);
+                                ElvazoPlusLayoutSection subSection = sections.FirstOrDefault(x => x.RecordType == currentField[0]);
 
-                                XPathNodeIterator iterator1 = nav.Select("*");
+                                XPathNodeIterator iteratorSubFields = nav.Select("*");
 
-                                var ff = ProcessFields(iterator1);
+                                var subFields = ProcessFields(iteratorSubFields);
 
-                                sectionFields.Add(new KeyValuePair<ElvazoPlusLayoutSection, Dictionary<string, string>>(v, ff));
+                                sectionFields.Add(new KeyValuePair<ElvazoPlusLayoutSection, Dictionary<string, string>>(subSection, subFields));
 
                                 continue;
                             }
