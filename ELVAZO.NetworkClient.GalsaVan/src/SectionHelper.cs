@@ -24,9 +24,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
             // present throws.
             foreach (var item in elvazoPlusSection.Where(x => x.Name == sectionName))
             {
-                {
-                    sectionList.Add(item, null);
-                }
+                sectionList.Add(item, null);
             }
             // Zero means the work area has no layout section; the caller must check this and not
             // proceed.
@@ -120,7 +118,6 @@ namespace ELVAZO.NetworkClient.GalsaVan
         {
             var sectionInfo = new SectionInfos();
             var arr = headers;
-            int h;
             if (hasRecordId)
             {
                 arr = headers.Skip(1).ToArray();
@@ -137,7 +134,7 @@ namespace ELVAZO.NetworkClient.GalsaVan
                     }
                 }
             }
-            for (h = 0; h < arr.Length; h++)
+            for (var h = 0; h < arr.Length; h++)
             {
                 var hd = new HeaderInfos();
                 hd.Name = arr[h];

@@ -19,7 +19,7 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
         public static string[] AccdbReader(string sourceFile, List<ElvazoPlusLayoutSection> elvazoPlusSection, string targetDir)
         {
             // Requires the ACE OLE DB 12.0 provider on the machine.
-            var cs = $"Provider=Microsoft.ACE.OLEDB.12.0;Data Source={sourceFile + ";Persist Security Info=False;"};";
+            var cs = $"Provider=Microsoft.ACE.OLEDB.12.0;Data Source={sourceFile};Persist Security Info=False;";
             var conn = new OleDbConnection();
             var areaNames = new List<string>();
 
@@ -128,21 +128,19 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                                     for (var f = 0; f < currentElvazoPlusSection.Fields.Count; f++)
                                     {
                                         var elvazoPlusLayoutField = currentElvazoPlusSection.Fields[f];
-                                        {
-                                            var currentField =
-                                                currentHeader.HeaderInfos.FirstOrDefault(x => x.Name == elvazoPlusLayoutField.Name);
-                                            // The field "exalng" is never written.
-                                            if (elvazoPlusLayoutField.Name == "exalng") continue;
-                                            if (currentField == null) continue;
-                                            if (work == null) continue;
+                                        var currentField =
+                                            currentHeader.HeaderInfos.FirstOrDefault(x => x.Name == elvazoPlusLayoutField.Name);
+                                        // The field "exalng" is never written.
+                                        if (elvazoPlusLayoutField.Name == "exalng") continue;
+                                        if (currentField == null) continue;
+                                        if (work == null) continue;
 
-                                            plusline.Append(SectionHelper.ElvazoPlusline(work[currentField.Pos], previousPosition,
-                                                elvazoPlusLayoutField.Position, elvazoPlusLayoutField.Length));
+                                        plusline.Append(SectionHelper.ElvazoPlusline(work[currentField.Pos], previousPosition,
+                                            elvazoPlusLayoutField.Position, elvazoPlusLayoutField.Length));
 
-                                            // The next field's padding is measured from this
-                                            // field's length, not from its end position.
-                                            previousPosition = elvazoPlusLayoutField.Length + 1;
-                                        }
+                                        // The next field's padding is measured from this
+                                        // field's length, not from its end position.
+                                        previousPosition = elvazoPlusLayoutField.Length + 1;
                                     }
                                     writer.WriteLines(plusline.ToString());
                                 }
@@ -166,8 +164,7 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
             }
             conn.Close();
 
-            var areaNamesArray = areaNames.ToArray();
-            return areaNamesArray;
+            return areaNames.ToArray();
         }
     }
 

@@ -234,8 +234,7 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                 throw new Exception(E.Message);
             }
 
-            string[] sectionArray = sectionList.ToArray(); ;
-            return sectionArray;
+            return sectionList.ToArray();
         }
 
         /// <summary>

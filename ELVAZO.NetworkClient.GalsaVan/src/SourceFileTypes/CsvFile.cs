@@ -102,8 +102,7 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                 writer.Dispose();
             }
 
-            string[] sectionArray = sectionList.ToArray();
-            return sectionArray;
+            return sectionList.ToArray();
         }
 
         /// <summary>

@@ -66,8 +66,7 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                 writer.Dispose();
             }
 
-            string[] sectionArray = sectionList.ToArray();
-            return sectionArray;
+            return sectionList.ToArray();
         }
     }
 }

@@ -185,8 +185,7 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
                 writer.Dispose();
             }
 
-            string[] sectionArray = sectionList.ToArray();
-            return sectionArray;
+            return sectionList.ToArray();
         }
 
 
@@ -204,10 +203,7 @@ namespace ELVAZO.NetworkClient.GalsaVan.SourceFileTypes
 
         private static KeyValuePair<string, string> ProcessField(XPathNavigator navField)
         {
-            string key = navField.Name;
-            string value = navField.Value;
-            KeyValuePair<string, string> keyValue = new KeyValuePair<string, string>(key, value);
-            return keyValue;
+            return new KeyValuePair<string, string>(navField.Name, navField.Value);
         }
 
       
