@@ -191,7 +191,7 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
             StreamReader mainReader = null;
             BinaryReader binaryReader = null;
             StreamWriter mainWriter = null;
-            ProtocolParserData myPPData = null;
+            ProtocolParserData protocolParserData = null;
             StringBuilder data = null;
             bool firstByte = false;
 
@@ -204,8 +204,8 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
             try
             {
                 data = new StringBuilder(2048);
-                myPPData = new ProtocolParserData();
-                myPPData.ElementStack = new Stack<ScreenElement>();
+                protocolParserData = new ProtocolParserData();
+                protocolParserData.ElementStack = new Stack<ScreenElement>();
 
 
                 // The keep-alive settings are three 4-byte unsigned values in the order on/off,
@@ -222,9 +222,9 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                 byte[] keepaliveVals = new byte[keepAliveInt * 3];
                 // BitConverter writes in machine byte order, which is the layout the IOControl
                 // call below expects.
-                Array.Copy(BitConverter.GetBytes((uint)enable), 0, keepaliveVals, 0, keepAliveInt);
-                Array.Copy(BitConverter.GetBytes((uint)time), 0, keepaliveVals, keepAliveInt, keepAliveInt);
-                Array.Copy(BitConverter.GetBytes((uint)interval), 0, keepaliveVals, keepAliveInt * 2, keepAliveInt);
+                Array.Copy(BitConverter.GetBytes(enable), 0, keepaliveVals, 0, keepAliveInt);
+                Array.Copy(BitConverter.GetBytes(time), 0, keepaliveVals, keepAliveInt, keepAliveInt);
+                Array.Copy(BitConverter.GetBytes(interval), 0, keepaliveVals, keepAliveInt * 2, keepAliveInt);
 
 
                 try
@@ -301,7 +301,7 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                 LoggedOn(this, new NetworkClientEventArgs(sessionData));
 
 
-                ServerActions.ServerAction serverAction = null;
+                ServerAction serverAction = null;
                 firstByte = true;
 
                 // The loop ends when a SessionEndServerAction sets Terminating, or when an
@@ -385,8 +385,8 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                             else
                             {
                                 // ParseLine returns null until a line completes something to act
-                                // on. myPPData keeps the parser state across lines.
-                                serverAction = ProtocolParser.ParseLine(sessionData, myPPData, data.ToString());
+                                // on. protocolParserData keeps the parser state across lines.
+                                serverAction = ProtocolParser.ParseLine(sessionData, protocolParserData, data.ToString());
                             }
 
                             data.Clear();
@@ -627,46 +627,46 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
                             RequestScreenEvent(this, e);
 
                             #region (Optional) Check for ExternalApp call as field help
-                            ScreenfunctionExternalApp pe = null;
+                            ScreenfunctionExternalApp externalApp = null;
 
                             if (e.Action is RecordAction)
                             {
-                                RecordAction rea = e.Action as RecordAction;
-                                if (rea.ChosenPopup is ScreenfunctionExternalApp)
-                                    pe = rea.ChosenPopup as ScreenfunctionExternalApp;
+                                RecordAction recordAction = e.Action as RecordAction;
+                                if (recordAction.ChosenPopup is ScreenfunctionExternalApp)
+                                    externalApp = recordAction.ChosenPopup as ScreenfunctionExternalApp;
                             }
 
                             if (e.Action is FunctionAction)
                             {
-                                FunctionAction rea = e.Action as FunctionAction;
-                                if (rea.ChosenFunction is ScreenfunctionExternalApp)
-                                    pe = rea.ChosenFunction as ScreenfunctionExternalApp;
+                                FunctionAction functionAction = e.Action as FunctionAction;
+                                if (functionAction.ChosenFunction is ScreenfunctionExternalApp)
+                                    externalApp = functionAction.ChosenFunction as ScreenfunctionExternalApp;
                             }
                             #endregion
 
-                            if (pe != null)
+                            if (externalApp != null)
                             {
                                 #region External app call - Call external program
-                                ReplaceVarsEventArgs cmce = new ReplaceVarsEventArgs(sessionData);
-                                cmce.SourceString = pe.CommandLine;
-                                cmce.CurrentScreen = sessionData.Screens.LastOrDefault();
+                                ReplaceVarsEventArgs replaceVarsArgs = new ReplaceVarsEventArgs(sessionData);
+                                replaceVarsArgs.SourceString = externalApp.CommandLine;
+                                replaceVarsArgs.CurrentScreen = sessionData.Screens.LastOrDefault();
                                 if (e.Action is RecordAction)
-                                    cmce.CurrentRecord = ((RecordAction)e.Action).ChosenRecord;
+                                    replaceVarsArgs.CurrentRecord = ((RecordAction)e.Action).ChosenRecord;
 
-                                ReplaceVars(this, cmce);
+                                ReplaceVars(this, replaceVarsArgs);
                                     
                                 // The "SERVER " prefix is matched without regard to case and is 7
                                 // characters long. For example, "server CALL X" sends "CALL X" to
                                 // the server with its case unchanged.
-                                if (cmce.TargetString.ToUpper().StartsWith("SERVER "))
+                                if (replaceVarsArgs.TargetString.ToUpper().StartsWith("SERVER "))
                                 {
-                                    result.Add(new ServerAnswer("EXC", cmce.TargetString.Substring(7)));
+                                    result.Add(new ServerAnswer("EXC", replaceVarsArgs.TargetString.Substring(7)));
                                     break;
                                     
                                 }
                                 else
                                 {
-                                    sessionData.Command = cmce.TargetString;
+                                    sessionData.Command = replaceVarsArgs.TargetString;
                                     // Any other command line is run by the UI through
                                     // ExecuteCommand, and the screen is shown again.
                                     ExecuteCommand(this, new NetworkClientEventArgs(sessionData));
@@ -1184,8 +1184,6 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
         private ServerAction HelpAnswerReceived(SessionData sessionData, object customData, string simpleLine, byte[] binaryData)
         {
             // customData is the ScreenField passed in ChangeAnswerMode for the HLP request.
-            string text = simpleLine;
-
             ScreenField screenField = customData as ScreenField;
 
             logger.ClientFormat("Der Feldhilfetext für das Feld {0} wurde empfangen und wird nun angezeigt...", screenField.Name);
@@ -1194,9 +1192,9 @@ namespace ELVAZO.NetworkClient.DUCPAdapter
             var currentScreen = sessionData.Screens.Last();
 
             sessionData.Message = new ScreenMessage();
-            sessionData.Message.Title = "Hilfe für Feld " + screenField.Name.ToString();
+            sessionData.Message.Title = "Hilfe für Feld " + screenField.Name;
             sessionData.Message.HeadingLine = screenField.Description;
-            sessionData.Message.Text = text;
+            sessionData.Message.Text = simpleLine;
             sessionData.Message.Buttons = MessageButtons.Empty;
             sessionData.Message.MessageType = MessageType.LINK_OK;
             string remoteElvazoServer = "http://" + sessionData.ConfigClient.ServerAddress + "/welcome.html?PgmHelp?" + currentScreen.ProgramName;
