@@ -54,7 +54,7 @@ namespace ELVAZO.NetworkClient.Tests
         private static readonly string[] Auftrag = { "AUFTRAG", "K5001  100001", "PA-17    5    ", "PB-2     12   " };
 
         [Fact]
-        public void CsvJob_WritesPlainAndRecordTypeAreas()
+        public void CsvFile_WritesPlainAndRecordTypeAreas()
         {
             Assert.Equal(new[] { "KUNDEN" }, Convert("kunden.csv", "KUNDEN\r\nKUNDNR;NAME;ORT\r\n100001;\"Muster; Söhne AG\";Zürich\r\n"));
             Assert.Equal(Kunden, Output("KUNDEN"));
@@ -68,7 +68,7 @@ namespace ELVAZO.NetworkClient.Tests
         }
 
         [Fact]
-        public void XmlJob_WritesPlainAreaAndSubRecords()
+        public void XmlFile_WritesPlainAreaAndSubRecords()
         {
             Assert.Equal(new[] { "KUNDEN" }, Convert("kunden.xml", "<?xml version=\"1.0\" encoding=\"windows-1252\"?><GalsaVan><KUNDEN><KUNDNR>100001</KUNDNR><NAME>Muster; Söhne AG</NAME><ORT>Zürich</ORT></KUNDEN></GalsaVan>"));
             Assert.Equal(Kunden, Output("KUNDEN"));
@@ -83,7 +83,7 @@ namespace ELVAZO.NetworkClient.Tests
         }
 
         [Fact]
-        public void XlsxJob_ReadsFirstWorksheetRowByRow()
+        public void XlsFile_ReadsFirstWorksheetRowByRow()
         {
             string Cell(string text) => text.All(char.IsDigit) ? "<c><v>" + text + "</v></c>" : "<c t=\"inlineStr\"><is><t>" + text + "</t></is></c>";
             var rows = new[] { "AUFTRAG", "K|AUFNR|KUNDNR", "P|ARTNR|MENGE", "", "K|5001|100001", "P|A-17|5", "P|B-2|12" }
@@ -117,7 +117,7 @@ namespace ELVAZO.NetworkClient.Tests
         }
 
         [Fact]
-        public void AccdbJob_WritesTableNamedAfterSection()
+        public void AccdbFile_WritesTableNamedAfterSection()
         {
             // ARTIKEL names no section and is skipped.
             Accdb("kunden.accdb", "CREATE TABLE KUNDEN (KUNDNR INTEGER, NAME TEXT, ORT TEXT)",
@@ -129,7 +129,7 @@ namespace ELVAZO.NetworkClient.Tests
         }
 
         [Fact]
-        public void AccdbRecordTypeJob_WritesEachHeaderWithItsOwnPositions()
+        public void AccdbFileRecordType_WritesEachHeaderWithItsOwnPositions()
         {
             Accdb("auftrag.accdb", "CREATE TABLE AUFTRAG_K (ID INTEGER, AUFNR TEXT, KUNDNR TEXT)",
                 "CREATE TABLE AUFTRAG_P (ID_K INTEGER, ARTNR TEXT, MENGE INTEGER)",
